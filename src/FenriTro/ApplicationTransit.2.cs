@@ -23,5 +23,34 @@ namespace fenritro
 			//instantiate the server application object 
 			appObject = HttpContext.Current.Application;
 		}
+
+		// Returns one <item dbcontrol="ID">value</item> per input control under ctrl and puts ID -> value into pageInputs.
+		public string createXMLFlow(Control ctrl, ref Hashtable pageInputs)
+		{
+			string xmlResult = "";
+			foreach (Control child in ctrl.Controls)
+			{
+				string strValue = null;
+				if (child is TextBox)
+				{
+					strValue = ((TextBox)child).Text;
+				}
+				else if (child is CheckBox)
+				{
+					strValue = ((CheckBox)child).Checked.ToString();
+				}
+				else if (child is ListControl)
+				{
+					strValue = ((ListControl)child).SelectedValue;
+				}
+				if (strValue != null && child.ID != null)
+				{
+					xmlResult += "<item dbcontrol=\"" + System.Security.SecurityElement.Escape(child.ID) + "\">" + System.Security.SecurityElement.Escape(strValue) + "</item>";
+					pageInputs[child.ID] = strValue;
+				}
+				xmlResult += createXMLFlow(child, ref pageInputs);
+			}
+			return xmlResult;
+		}
 	}
 }

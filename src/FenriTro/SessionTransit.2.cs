@@ -780,6 +780,51 @@ namespace fenritro
 			dispCent.updateControlArray();
 		} // end Clickact
 
+		// Sets each input control under ctrl from the value saved for page strPN in MCContext; a control with no saved value keeps its own.
+		public void prefillControl(string strPN, ref Control ctrl)
+		{
+			foreach (Control child in ctrl.Controls)
+			{
+				Control innerControl = child;
+				prefillControl(strPN, ref innerControl);
+				if (child.ID == null)
+				{
+					continue;
+				}
+				XmlNode loItemNode = MCContext.DocumentElement.SelectSingleNode("//page[@name='" + strPN + "']//item[@dbcontrol='" + child.ID + "']");
+				if (loItemNode == null)
+				{
+					continue;
+				}
+				if (child is TextBox)
+				{
+					((TextBox)child).Text = loItemNode.InnerText;
+				}
+				else if (child is CheckBox)
+				{
+					((CheckBox)child).Checked = Convert.ToBoolean(loItemNode.InnerText);
+				}
+				else if (child is ListControl)
+				{
+					((ListControl)child).SelectedValue = loItemNode.InnerText;
+				}
+			}
+		}
+
+		// Sets the attribute _page to strPN on every button under ctrl; baseControl.ClickAction reads it.
+		public void addPageAttribute(string strPN, ref Control ctrl)
+		{
+			foreach (Control child in ctrl.Controls)
+			{
+				if (child is Button)
+				{
+					((Button)child).Attributes["_page"] = strPN;
+				}
+				Control innerControl = child;
+				addPageAttribute(strPN, ref innerControl);
+			}
+		}
+
 		private static string EncodeScriptString(string value)
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder(value.Length);

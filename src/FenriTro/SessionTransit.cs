@@ -906,6 +906,43 @@ namespace FenriTro
 
 		}// ClickAction
 
+		///<summary>
+		///Sets each input control under ctrl from the value saved for the page strPN in the MCContext (the reverse of ApplicationTransit.CreateXmlFlow). A control with no saved value keeps its own.
+		///</summary>
+		public void PrefillControl(string strPN, ref Control ctrl)
+		{
+			foreach (Control child in ctrl.Controls)
+			{
+				Control innerControl = child;
+				PrefillControl(strPN, ref innerControl);
+				if (child.ID == null)
+					continue;
+				XmlNode item = MCContext.DocumentElement.SelectSingleNode("//page[@name=" + XPathLiteral(strPN) + "]//item[@dbcontrol=" + XPathLiteral(child.ID) + "]");
+				if (item == null)
+					continue;
+				if (child is TextBox)
+					((TextBox)child).Text = item.InnerText;
+				else if (child is CheckBox)
+					((CheckBox)child).Checked = Convert.ToBoolean(item.InnerText);
+				else if (child is ListControl)
+					((ListControl)child).SelectedValue = item.InnerText;
+			}
+		}// PrefillControl
+
+		///<summary>
+		///Sets the attribute _page to strPN on every button under ctrl, so that BaseControl.ClickAction knows the page.
+		///</summary>
+		public void AddPageAttribute(string strPN, ref Control ctrl)
+		{
+			foreach (Control child in ctrl.Controls)
+			{
+				if (child is Button)
+					((Button)child).Attributes["_page"] = strPN;
+				Control innerControl = child;
+				AddPageAttribute(strPN, ref innerControl);
+			}
+		}// AddPageAttribute
+
 		private static string EncodeJsString(string value)
 		{
 			StringBuilder sb = new StringBuilder();
