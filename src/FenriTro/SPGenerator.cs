@@ -288,7 +288,7 @@ namespace FenriTro{
 								if (paramOleDBType.Equals("WChar"))
 									paramVal = "";	
 							}
-							else {
+							{
 								//convert from string into enum
 								OleDbType currType = (OleDbType)TypeDescriptor.GetConverter(typeof(OleDbType)).ConvertFromString(r.GetAttribute("OleDbType"));										
 								OleDbParameter currParam = new OleDbParameter(paramName, currType);
