@@ -47,12 +47,14 @@ public class ActionClassContainer{
 			}
 			catch(System.Reflection.TargetInvocationException)
 			{
+				sessionObject=HttpContext.Current.Session;
 				sessionObject["ERROR"]="The ActionClass " + strActionClassName + " could not be instantiated.";
 				sessionObject["ERROR"]= sessionObject["ERROR"] +"The constructor of the object class threw an exception. ";
 				return false;
 			}
 			catch(ArgumentNullException)
 			{
+				sessionObject=HttpContext.Current.Session;
 				sessionObject["ERROR"]="The type of " + strActionClassName + " could not be found in the ";
 				sessionObject["ERROR"]= sessionObject["ERROR"] + "running assembly. Make sure the type exists.";
 				return false;

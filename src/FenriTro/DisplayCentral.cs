@@ -141,7 +141,6 @@ public class DisplayCentral : System.Web.UI.Page {
 			{
 				UpdateControlArray();
 			}
-			UpdateFooter();  
 
 			//User can do pullback here.
 			if ((string)Session["BackButton"]=="NO")  //This way a back button press,will result in continued forward navigation.

@@ -18,7 +18,7 @@ namespace FenriTro
 	public class Global : System.Web.HttpApplication
 	{
 		/// <summary>
-		/// Created once in ApplicationStart and shared through application state under
+		/// Created once in Application_Start and shared through application state under
 		/// "ActionClasses".
 		/// </summary>
 		private ActionClassContainer theContainer;
@@ -30,7 +30,7 @@ namespace FenriTro
 		/// Runs once per application domain; whatever it stores in Application is shared by every
 		/// session and request.
 		/// </summary>
-		public void ApplicationStart(Object sender, EventArgs e)
+		public void Application_Start(Object sender, EventArgs e)
 		{
 			//initializes the container of all the action classes
 			theContainer=new ActionClassContainer();
@@ -114,7 +114,7 @@ namespace FenriTro
 				Application.Add("SprocParametersFile",sprocMappedFile);
 			}
 		}
-		public void SessionStart(Object sender, EventArgs e)
+		public void Session_Start(Object sender, EventArgs e)
 		{	
 			// Starts as "FALSE"; a failure in the page-controls file overwrites any message from
 			// the save-points file, so only the last error remains.
@@ -223,7 +223,7 @@ namespace FenriTro
 			strXML="";
 			strXML+="<root></root>";
 		}
-		public void ApplicationBeginRequest(Object sender, EventArgs e) { 
+		public void Application_BeginRequest(Object sender, EventArgs e) { 
 			
 			// Used when there is no CulturePref cookie.
 			string culture="en-GB";

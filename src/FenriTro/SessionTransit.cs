@@ -782,7 +782,9 @@ namespace FenriTro
 
 			sessionObject["CurrentPage"]=strPage;
 
-			dispCent.UpdateControlArray();
+			//At session start there is no page yet: the page that asked for the jump builds itself.
+			if (dispCent != null)
+				dispCent.UpdateControlArray();
 
 
 		}// JumpPage  
