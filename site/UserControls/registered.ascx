@@ -1,0 +1,2 @@
+<%@ Control Inherits="FenriTro.BaseControl" %>
+<p>Thank you for registering.</p>
