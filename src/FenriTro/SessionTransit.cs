@@ -752,8 +752,8 @@ namespace FenriTro
 					eStr= eStr + "<item>" + str + "</item>";
 				}
 				eStr= eStr + "</SavePointInputParams>";
-				eStr= eStr + "<exceptionMessage>" +e.Message+"</exceptionMessage>";
-				eStr= eStr + "<StackTrace>" +e.StackTrace+"</StackTrace>";
+				eStr= eStr + "<exceptionMessage>" +System.Security.SecurityElement.Escape(e.Message)+"</exceptionMessage>";
+				eStr= eStr + "<StackTrace>" +System.Security.SecurityElement.Escape(e.StackTrace)+"</StackTrace>";
 				eStr= eStr + "</error>";
 				return eStr;  
 			}
