@@ -17,6 +17,7 @@ public class Site : IDisposable
 	static int nextPort = 18080;
 	readonly Process process;
 	public readonly int Port;
+	readonly string dataDir = Path.Combine(Path.GetTempPath(), "fenritro-db-" + Guid.NewGuid().ToString("N"));
 
 	public Site() : this(Path.Combine(Root, "site")) { }
 
@@ -26,6 +27,7 @@ public class Site : IDisposable
 		var info = new ProcessStartInfo("bash", Path.Combine(Root, "start.sh")) { UseShellExecute = false };
 		info.EnvironmentVariables["SITE_DIR"] = siteDir;
 		info.EnvironmentVariables["PORT"] = Port.ToString();
+		info.EnvironmentVariables["DATA_DIR"] = dataDir;
 		process = Process.Start(info);
 		var deadline = DateTime.Now.AddSeconds(120);
 		while (true)
@@ -57,10 +59,23 @@ public class Site : IDisposable
 		return dir;
 	}
 
+	// Runs sql on the site's MariaDB database and gives back the rows, tab-separated.
+	public string Query(string sql)
+	{
+		var info = new ProcessStartInfo("mariadb", "--socket=" + dataDir + "/mariadb.sock -u root -N FenriTro") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+		using (var mariadb = Process.Start(info))
+		{
+			mariadb.StandardInput.Write(sql);
+			mariadb.StandardInput.Close();
+			return mariadb.StandardOutput.ReadToEnd().Trim();
+		}
+	}
+
 	public void Dispose()
 	{
 		Process.Start("kill", "-TERM " + process.Id).WaitForExit();
 		process.WaitForExit(30000);
+		Directory.Delete(dataDir, true);
 	}
 }
 
@@ -80,6 +95,14 @@ public class Browser
 	}
 
 	string Url(string path) { return "http://127.0.0.1:" + site.Port + "/" + path; }
+
+	// Walks the path from the default page to registrationJS and registers.
+	public string Register(string login, string email)
+	{
+		Get("");
+		Click("welcome$start");
+		return Click("registration$register", "registration$login", login, "registration$email", email);
+	}
 
 	public string Get(string path)
 	{
@@ -106,5 +129,5 @@ public class Browser
 	}
 
 	// The debug footer's XML context, decoded.
-	public string Context { get { return WebUtility.HtmlDecode(Regex.Match(Html, "&lt;context&gt;.*&lt;/context&gt;").Value); } }
+	public string Context { get { return WebUtility.HtmlDecode(Regex.Match(Html, "&lt;context&gt;.*&lt;/context&gt;", RegexOptions.Singleline).Value); } }
 }

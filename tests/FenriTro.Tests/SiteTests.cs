@@ -10,14 +10,6 @@ public class SiteTests : IClassFixture<Site>
 
 	public SiteTests(Site site) { this.site = site; }
 
-	Browser RegistrationPage()
-	{
-		var browser = new Browser(site);
-		browser.Get("");
-		browser.Click("welcome$start");
-		return browser;
-	}
-
 	[Fact]
 	public void DefaultPageIsBuiltFromPageControls()
 	{
@@ -33,9 +25,8 @@ public class SiteTests : IClassFixture<Site>
 	[Fact]
 	public void ClickMovesAlongThePathAndKeepsTheInputsInTheContext()
 	{
-		var browser = RegistrationPage();
-		Assert.Contains("<title>Registration</title>", browser.Html);
-		browser.Click("registration$register", "registration$login", "alice", "registration$email", "alice@example.com");
+		var browser = new Browser(site);
+		browser.Register("alice", "alice@example.com");
 		Assert.Contains("<title>Registered</title>", browser.Html);
 		Assert.Contains("User path = >firstpage>firstpage>registrationJS", browser.Html);
 		Assert.Contains("<page name=\"registrationJS\" version=\"0\">", browser.Context);
@@ -49,8 +40,8 @@ public class SiteTests : IClassFixture<Site>
 	[InlineData("", "alice@example.com", "Please enter a login\\u002e")]
 	public void RefusedInputsShowTheAlertOnTheSamePage(string login, string email, string message)
 	{
-		var browser = RegistrationPage();
-		browser.Click("registration$register", "registration$login", login, "registration$email", email);
+		var browser = new Browser(site);
+		browser.Register(login, email);
 		Assert.Contains("alert('" + message + "');", browser.Html);
 		Assert.Contains("<title>Registration</title>", browser.Html);
 	}

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// The save points end to end: the site, the SQL Server stand-in and MariaDB, all started by start.sh.
+public class SavePointTests : IClassFixture<Site>
+{
+	readonly Site site;
+
+	public SavePointTests(Site site) { this.site = site; }
+
+	static string NewLogin() { return "u" + Guid.NewGuid().ToString("N").Substring(0, 12); }
+
+	[Fact]
+	public void NewUserRunsBothSavePointsAndReachesTheLastPage()
+	{
+		string login = NewLogin();
+		var browser = new Browser(site);
+		browser.Register(login, login + "@example.com");
+		Assert.Contains("<title>Registered</title>", browser.Html);
+		string id = Regex.Match(browser.Context, "<savepoint name=\"signup\" version=\"0\"><insertDate>[^<]*</insertDate><Output><Name>@id</Name><Value>(\\d+)</Value></Output></savepoint>").Groups[1].Value;
+		Assert.NotEqual("", id);
+		Assert.Matches("<savepoint name=\"logRegistration\" version=\"0\"><insertDate>[^<]*</insertDate><ReturnValue><Name>@RETURN_VALUE</Name><Value>0</Value></ReturnValue></savepoint>", browser.Context);
+		Assert.Equal(id + "\t" + login + "@example.com\t>firstpage>firstpage>registrationJS", site.Query("SELECT id, email, userTrack FROM Users WHERE login = '" + login + "'"));
+		Assert.Equal(login + "@example.com", site.Query("SELECT email FROM RegistrationLog WHERE login = '" + login + "'"));
+	}
+
+	[Fact]
+	public void TakenLoginIsRefusedAndThePageStays()
+	{
+		string login = NewLogin();
+		new Browser(site).Register(login, login + "@example.com");
+		var browser = new Browser(site);
+		browser.Register(login, "other@example.com");
+		Assert.Contains("alert('The registration failed\\u003a This login is already taken\\u002e", browser.Html);
+		Assert.Contains("<title>Registration</title>", browser.Html);
+		browser.Get("displayCentral.aspx");
+		Assert.Contains("<exceptionMessage>This login is already taken.", browser.Context);
+		Assert.Equal("1", site.Query("SELECT COUNT(*) FROM Users WHERE login = '" + login + "'"));
+	}
+}
+
+public class SavePointErrorTests
+{
+	[Theory]
+	[InlineData("nopage.login", "<error> In nopage.login the first parameter should be a page name</error>")]
+	[InlineData("registrationJS.nosuchcontrol", "<error>No dbcontrol nosuchcontrol has been defined</error>")]
+	public void DBControlThatDoesNotExistGivesTheErrorInTheContext(string dbControl, string error)
+	{
+		string dir = Site.CopyOfSite(d => File.WriteAllText(Path.Combine(d, "DBSavePoints.xml"), File.ReadAllText(Path.Combine(d, "DBSavePoints.xml")).Replace("registrationJS.login", dbControl)));
+		try
+		{
+			using (var site = new Site(dir))
+			{
+				var browser = new Browser(site);
+				browser.Register("carol", "carol@example.com");
+				Assert.Contains("<title>Registration</title>", browser.Html);
+				browser.Get("displayCentral.aspx");
+				Assert.Contains(error, browser.Context);
+			}
+		}
+		finally { Directory.Delete(dir, true); }
+	}
+}
