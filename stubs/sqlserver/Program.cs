@@ -22,7 +22,7 @@ while (true)
 // A TDS type: the token, the length byte or the maximum length, and the decimal precision and scale.
 record TdsType(byte Token, int Length, byte Precision = 0, byte Scale = 0)
 {
-	public const byte IntN = 0x26, FltN = 0x6D, DecimalN = 0x6A, NumericN = 0x6C, NVarChar = 0xE7, NChar = 0xEF, VarChar = 0xA7, Char = 0xAF;
+	public const byte IntN = 0x26, FltN = 0x6D, DecimalN = 0x6A, NVarChar = 0xE7, NChar = 0xEF, VarChar = 0xA7, Char = 0xAF;
 	public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 	public bool IsText => Token is NVarChar or NChar or VarChar or Char;
 	public Encoding Encoding => Token is NVarChar or NChar ? Encoding.Unicode : Encoding.Latin1;
@@ -33,7 +33,7 @@ record TdsType(byte Token, int Length, byte Precision = 0, byte Scale = 0)
 		switch (token)
 		{
 			case IntN: case FltN: return new TdsType(token, r.ReadByte());
-			case DecimalN: case NumericN: return new TdsType(token, r.ReadByte(), r.ReadByte(), r.ReadByte());
+			case DecimalN: return new TdsType(token, r.ReadByte(), r.ReadByte(), r.ReadByte());
 			case NVarChar: case NChar: case VarChar: case Char:
 				var type = new TdsType(token, r.ReadUInt16());
 				r.ReadBytes(5);
@@ -73,7 +73,7 @@ record TdsType(byte Token, int Length, byte Precision = 0, byte Scale = 0)
 		else
 		{
 			w.Write((byte)Length);
-			if (Token is DecimalN or NumericN) { w.Write(Precision); w.Write(Scale); }
+			if (Token == DecimalN) { w.Write(Precision); w.Write(Scale); }
 		}
 	}
 
