@@ -12,6 +12,12 @@ public class SavePointTests : IClassFixture<Site>
 
 	static string NewLogin() { return "u" + Guid.NewGuid().ToString("N").Substring(0, 12); }
 
+	// The rows of a query whose first column is the login, without that column.
+	string[] RowsOf(string login, string sql)
+	{
+		return Array.ConvertAll(Array.FindAll(site.Query(sql).Split('\n'), row => row.StartsWith(login + "\t")), row => row.Substring(login.Length + 1));
+	}
+
 	[Fact]
 	public void NewUserRunsBothSavePointsAndReachesTheLastPage()
 	{
@@ -22,8 +28,8 @@ public class SavePointTests : IClassFixture<Site>
 		string id = Regex.Match(browser.Context, "<savepoint name=\"signup\" version=\"0\"><insertDate>[^<]*</insertDate><Output><Name>@id</Name><Value>(\\d+)</Value></Output></savepoint>").Groups[1].Value;
 		Assert.NotEqual("", id);
 		Assert.Matches("<savepoint name=\"logRegistration\" version=\"0\"><insertDate>[^<]*</insertDate><ReturnValue><Name>@RETURN_VALUE</Name><Value>0</Value></ReturnValue></savepoint>", browser.Context);
-		Assert.Equal(id + "\t" + login + "@example.com\t>firstpage>firstpage>registrationJS", site.Query("SELECT id, email, userTrack FROM Users WHERE login = '" + login + "'"));
-		Assert.Equal(login + "@example.com", site.Query("SELECT email FROM RegistrationLog WHERE login = '" + login + "'"));
+		Assert.Equal(new[] { id + "\t" + login + "@example.com\t>firstpage>firstpage>registrationJS" }, RowsOf(login, "SELECT login, id, email, userTrack FROM Users"));
+		Assert.Equal(new[] { login + "@example.com" }, RowsOf(login, "SELECT login, email FROM RegistrationLog"));
 	}
 
 	[Fact]
@@ -37,7 +43,7 @@ public class SavePointTests : IClassFixture<Site>
 		Assert.Contains("<title>Registration</title>", browser.Html);
 		browser.Get("displayCentral.aspx");
 		Assert.Contains("<exceptionMessage>This login is already taken.", browser.Context);
-		Assert.Equal("1", site.Query("SELECT COUNT(*) FROM Users WHERE login = '" + login + "'"));
+		Assert.Single(RowsOf(login, "SELECT login, id FROM Users"));
 	}
 }
 
