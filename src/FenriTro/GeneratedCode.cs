@@ -91,7 +91,7 @@ namespace FenriTro
 			map.Add(SqlDbType.SmallInt, typeof(Int16));
 			map.Add(SqlDbType.SmallMoney, typeof(Decimal));
 			map.Add(SqlDbType.Text, typeof(String));
-			map.Add(SqlDbType.Timestamp, typeof(DateTime));
+			map.Add(SqlDbType.Timestamp, typeof(Byte[]));
 			map.Add(SqlDbType.TinyInt, typeof(Byte));
 			map.Add(SqlDbType.UniqueIdentifier, typeof(Guid));
 			map.Add(SqlDbType.VarBinary, typeof(Byte[]));

@@ -36,14 +36,14 @@ namespace fenritro
 						if(paramDatatype == typeof(System.String))
 						{ 
 							if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) { sqlParm.Value = "";} else { sqlParm.Value = nameValuePairs.Get(sqlParm.ParameterName);  }
-						} else if(paramDatatype == typeof(System.Guid)) { if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) {sqlParm.Value = System.Guid.Empty;}
+						} else if(paramDatatype == typeof(System.Guid)) { if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) {sqlParm.Value = System.Guid.Empty;} else { sqlParm.Value = new System.Guid(nameValuePairs.Get(sqlParm.ParameterName)); }
 						} else if(paramDatatype == typeof(System.DateTime))
 						{ 
-							if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) {sqlParm.Value = System.DateTime.Now;} 
+							if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) {sqlParm.Value = System.DateTime.Now;} else { sqlParm.Value = System.DateTime.Parse(nameValuePairs.Get(sqlParm.ParameterName)); }
 						} else if(paramDatatype == typeof(System.Byte[]))
 						{
-							if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) { sqlParm.Value = new byte[0]; }
-						} else { if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) {sqlParm.Value = 0;  } else { sqlParm.Value = Convert.ToInt32(nameValuePairs.Get(sqlParm.ParameterName));  }
+							if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) { sqlParm.Value = new byte[0]; } else { sqlParm.Value = Convert.FromBase64String(nameValuePairs.Get(sqlParm.ParameterName)); }
+						} else { if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) {sqlParm.Value = 0;  } else { sqlParm.Value = Convert.ChangeType(nameValuePairs.Get(sqlParm.ParameterName), paramDatatype);  }
 						}
 					} 
 				}  
@@ -124,7 +124,7 @@ namespace fenritro
 							if(xTextReader.GetAttribute("size") != null)
 							{ 
 								thisParm.Size = Int32.Parse(xTextReader.GetAttribute("size")); 
-								if(blnIn)
+								if((blnIn) && (thisPValue != null))
 								{
 									string tmpParam = thisPValue.Substring(0,Math.Min(thisPValue.Length,thisParm.Size));
 									thisParm.Value = tmpParam; 

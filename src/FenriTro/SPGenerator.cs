@@ -58,15 +58,25 @@ namespace FenriTro{
 								if (nameValuePairs.Get(p.ParameterName).Length==0 || nameValuePairs.Get(p.ParameterName)==null) {
 									p.Value = Guid.Empty;
 								}
+								else {
+									p.Value = new Guid(nameValuePairs.Get(p.ParameterName));
+								}
 							}
 							else if (myType == typeof(System.DateTime)) {
 								if (nameValuePairs.Get(p.ParameterName).Length==0 || nameValuePairs.Get(p.ParameterName)==null) {
 									p.Value = DateTime.Now;
 								}
+								else {
+									p.Value = DateTime.Parse(nameValuePairs.Get(p.ParameterName));
+								}
 							}
 							else if (myType == typeof(System.Byte[])) {
 								if (nameValuePairs.Get(p.ParameterName).Length==0 || nameValuePairs.Get(p.ParameterName)==null) {
 									p.Value = new byte[0];
+								}
+								else {
+									// Binary values are posted as base64 text.
+									p.Value = Convert.FromBase64String(nameValuePairs.Get(p.ParameterName));
 								}
 							}
 							else {
@@ -74,10 +84,9 @@ namespace FenriTro{
 									p.Value = 0;
 								}
 								else {
-									// Every type not handled above is parsed as Int32, so a
-									// non-numeric posted value throws FormatException and no
-									// command is returned.
-									p.Value = System.Int32.Parse(nameValuePairs.Get(p.ParameterName));
+									// Every type not handled above is converted to its mapped
+									// type, e.g. "72.5" to a decimal or "True" to a bool.
+									p.Value = Convert.ChangeType(nameValuePairs.Get(p.ParameterName), myType);
 								}
 							}
 						}
@@ -189,7 +198,7 @@ namespace FenriTro{
 							if (r.GetAttribute("size")!=null) {
 								currParam.Size = int.Parse(r.GetAttribute("size"));
 
-								if (bInput) {
+								if (bInput && paramVal != null) {
 									//make sure length of data is limited
 									string strVal = paramVal.Substring(0, Math.Min (paramVal.Length, currParam.Size));
 									currParam.Value = strVal;

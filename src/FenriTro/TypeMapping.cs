@@ -33,7 +33,7 @@ namespace fenritro
 			map.Add(SqlDbType.SmallInt, typeof(System.Int16));
 			map.Add(SqlDbType.SmallMoney, typeof(System.Decimal));
 			map.Add(SqlDbType.Text, typeof(System.String));
-			map.Add(SqlDbType.Timestamp, typeof(System.DateTime));
+			map.Add(SqlDbType.Timestamp, typeof(System.Byte[]));
 			map.Add(SqlDbType.TinyInt, typeof(System.Byte));
 			map.Add(SqlDbType.UniqueIdentifier, typeof(System.Guid));
 			map.Add(SqlDbType.VarBinary, typeof(System.Byte[]));

@@ -17,6 +17,7 @@ public class SPGeneratorTests
     <sproc name='CreateUserOnline'>
       <param name='@login' SqlDbType='NVarChar' direction='Input' size='5'/>
       <param name='@age' SqlDbType='Float' direction='Input'/>
+      <param name='@photo' SqlDbType='VarBinary' direction='Input' size='16'/>
       <param name='@id' SqlDbType='Int' direction='Output'/>
     </sproc>
     <sproc name='Later'><param name='@later' SqlDbType='Int' direction='Input'/></sproc>
@@ -48,8 +49,8 @@ public class SPGeneratorTests
 		string file = Write();
 		SqlCommand cmd = generate(file, "FENRITRO");
 		Assert.Equal(CommandType.StoredProcedure, cmd.CommandType);
-		Assert.Equal(3, cmd.Parameters.Count);
-		SqlParameter login = cmd.Parameters[0], age = cmd.Parameters[1], id = cmd.Parameters[2];
+		Assert.Equal(4, cmd.Parameters.Count);
+		SqlParameter login = cmd.Parameters[0], age = cmd.Parameters[1], photo = cmd.Parameters[2], id = cmd.Parameters[3];
 		Assert.Equal("@login", login.ParameterName);
 		Assert.Equal(ParameterDirection.Input, login.Direction);
 		Assert.Equal(SqlDbType.NVarChar, login.SqlDbType);
@@ -57,6 +58,7 @@ public class SPGeneratorTests
 		Assert.Equal("johna", login.Value);
 		Assert.Equal(SqlDbType.Float, age.SqlDbType);
 		Assert.Equal("0", age.Value);
+		Assert.Null(photo.Value);
 		Assert.Equal(ParameterDirection.Output, id.Direction);
 		Assert.Null(id.Value);
 	}

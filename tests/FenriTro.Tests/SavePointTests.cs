@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Specialized;
+using System.Data.SqlClient;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -44,6 +46,16 @@ public class SavePointTests : IClassFixture<Site>
 		browser.Get("displayCentral.aspx");
 		Assert.Contains("<exceptionMessage>This login is already taken.", browser.Context);
 		Assert.Single(RowsOf(login, "SELECT login, id FROM Users"));
+	}
+
+	[Fact]
+	public void ParameterAskedOfTheServerTakesThePostedValueInItsOwnType()
+	{
+		site.Query("CREATE OR REPLACE PROCEDURE Weigh(IN weight DECIMAL(5,2)) BEGIN END");
+		var posted = new NameValueCollection { { "@weight", "72.5" } };
+		string db = "Data Source=127.0.0.1,14330;Initial Catalog=FenriTro;User ID=fenritro;Password=fenritro;Encrypt=false";
+		Assert.Equal(72.5m, FenriTro.SPGenerator.GenerateSqlAutomatic(new SqlConnection(db), "Weigh", posted).Parameters["@weight"].Value);
+		Assert.Equal(72.5m, fenritro.SPGenerator.GenerateSQLAutomatic(new SqlConnection(db), "Weigh", posted).Parameters["@weight"].Value);
 	}
 }
 
