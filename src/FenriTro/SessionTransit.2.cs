@@ -360,6 +360,7 @@ namespace fenritro
 								case "border":  
 									cell.BorderWidth= Unit.Parse(attr.Value);
 									break;
+								case "height":
 								case "heigth":  
 									cell.Height = Unit.Parse(attr.Value);
 									break;
@@ -651,15 +652,15 @@ namespace fenritro
 				}
 				strErrorTemp = strErrorTemp + "</SavePointInputParams>";
 
-				strErrorTemp = strErrorTemp + "<exceptionMessage>" + e.Message + "</exceptionMessage>";
-				strErrorTemp = strErrorTemp + "<StackTrace>" + e.StackTrace + "</StackTrace>";
+				strErrorTemp = strErrorTemp + "<exceptionMessage>" + System.Security.SecurityElement.Escape(e.Message) + "</exceptionMessage>";
+				strErrorTemp = strErrorTemp + "<StackTrace>" + System.Security.SecurityElement.Escape(e.StackTrace) + "</StackTrace>";
 				strErrorTemp = strErrorTemp + "</error>";
 
 				return strErrorTemp;
 			}
 			finally
 			{
-				if (SqlConn.State == System.Data.ConnectionState.Open)
+				if (SqlConn != null && SqlConn.State == System.Data.ConnectionState.Open)
 				{
 					SqlConn.Close();
 				}

@@ -419,6 +419,7 @@ namespace FenriTro
 							case "border":
 								tc1.BorderWidth = Unit.Parse(attr.Value);
 								break;
+							case "height":
 							case "heigth":
 								tc1.Height = Unit.Parse(attr.Value);
 								break;
@@ -715,21 +716,21 @@ namespace FenriTro
 					{
 						cmdRValue = cmdRValue + "<Output>";
 						cmdRValue = cmdRValue + "<Name>" + param.ParameterName + "</Name>";
-						cmdRValue = cmdRValue + "<Value>" + param.Value + "</Value>";
+						cmdRValue = cmdRValue + "<Value>" + System.Security.SecurityElement.Escape(Convert.ToString(param.Value)) + "</Value>";
 						cmdRValue = cmdRValue + "</Output>";
 					}
 					if (param.Direction == System.Data.ParameterDirection.ReturnValue)
 					{
 						cmdRValue = cmdRValue + "<ReturnValue>";
 						cmdRValue = cmdRValue + "<Name>" + param.ParameterName + "</Name>";
-						cmdRValue = cmdRValue + "<Value>" + param.Value + "</Value>";
+						cmdRValue = cmdRValue + "<Value>" + System.Security.SecurityElement.Escape(Convert.ToString(param.Value)) + "</Value>";
 						cmdRValue = cmdRValue + "</ReturnValue>";
 					}
 					if (param.Direction == System.Data.ParameterDirection.InputOutput)
 					{
 						cmdRValue = cmdRValue + "<InputOutput>";
 						cmdRValue = cmdRValue + "<Name>" + param.ParameterName + "</Name>";
-						cmdRValue = cmdRValue + "<Value>" + param.Value + "</Value>";
+						cmdRValue = cmdRValue + "<Value>" + System.Security.SecurityElement.Escape(Convert.ToString(param.Value)) + "</Value>";
 						cmdRValue = cmdRValue + "</InputOutput>";
 					}
 

@@ -61,23 +61,42 @@ public class SavePointTests : IClassFixture<Site>
 
 public class SavePointErrorTests
 {
+	// Runs test on a copy of site/ whose file name has oldText replaced by newText.
+	static void WithSite(string name, string oldText, string newText, Action<Site> test)
+	{
+		string dir = Site.CopyOfSite(d => File.WriteAllText(Path.Combine(d, name), File.ReadAllText(Path.Combine(d, name)).Replace(oldText, newText)));
+		try
+		{
+			using (var site = new Site(dir))
+				test(site);
+		}
+		finally { Directory.Delete(dir, true); }
+	}
+
 	[Theory]
 	[InlineData("nopage.login", "<error> In nopage.login the first parameter should be a page name</error>")]
 	[InlineData("registrationJS.nosuchcontrol", "<error>No dbcontrol nosuchcontrol has been defined</error>")]
 	public void DBControlThatDoesNotExistGivesTheErrorInTheContext(string dbControl, string error)
 	{
-		string dir = Site.CopyOfSite(d => File.WriteAllText(Path.Combine(d, "DBSavePoints.xml"), File.ReadAllText(Path.Combine(d, "DBSavePoints.xml")).Replace("registrationJS.login", dbControl)));
-		try
+		WithSite("DBSavePoints.xml", "registrationJS.login", dbControl, site =>
 		{
-			using (var site = new Site(dir))
-			{
-				var browser = new Browser(site);
-				browser.Register("carol", "carol@example.com");
-				Assert.Contains("<title>Registration</title>", browser.Html);
-				browser.Get("displayCentral.aspx");
-				Assert.Contains(error, browser.Context);
-			}
-		}
-		finally { Directory.Delete(dir, true); }
+			var browser = new Browser(site);
+			browser.Register("carol", "carol@example.com");
+			Assert.Contains("<title>Registration</title>", browser.Html);
+			browser.Get("displayCentral.aspx");
+			Assert.Contains(error, browser.Context);
+		});
+	}
+
+	[Fact]
+	public void TextOutputWithAnAmpersandGoesIntoTheContext()
+	{
+		WithSite("StoredProceduresData.xml", "SqlDbType=\"Int\" direction=\"Output\"", "SqlDbType=\"NVarChar\" direction=\"Output\" size=\"50\"", site =>
+		{
+			site.Query("CREATE OR REPLACE PROCEDURE CreateUserOnline(IN login VARCHAR(50), IN email VARCHAR(100), IN userTrack VARCHAR(400), OUT id VARCHAR(50)) SET id = login");
+			var browser = new Browser(site);
+			browser.Register("Tom & Jerry", "tom@example.com");
+			Assert.Contains("<Output><Name>@id</Name><Value>Tom &amp; Jerry</Value></Output>", browser.Context);
+		});
 	}
 }
