@@ -33,9 +33,7 @@ namespace fenritro
           object objActionClass;
           Type typeActionClass;
           bool blnReturnedValue;
-          // Removing a page with disposeActionClass clears only actionClassObjects. Its entry in
-          // actionClassTypes stays, so a later call passes this check and then throws on the
-          // duplicate key in actionClassTypes, which ends up reported as a failed instantiation.
+          // disposeActionClass clears both tables, so a disposed page can get its handler again.
           if(this.actionClassObjects[strPage] == null)
           {
             // Dynamically create the class
@@ -84,6 +82,7 @@ namespace fenritro
           {
 			//Remove the action class from the application object
             this.actionClassObjects.Remove(strPage);
+            this.actionClassTypes.Remove(strPage);
           }
           catch(Exception)
           {

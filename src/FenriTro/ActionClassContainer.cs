@@ -43,6 +43,9 @@ public class ActionClassContainer{
 						actionClassTypes.Add(strPage,strActionClassName);
 					}
 				}
+				//A name that no assembly holds is reported by the ArgumentNullException catch below.
+				if (actionClassObjects[strPage] == null)
+					throw new ArgumentNullException("strActionClassName");
 				return true;
 			}
 			catch(System.Reflection.TargetInvocationException)

@@ -53,6 +53,16 @@ namespace FenriTroTests
 		}
 
 		[Fact]
+		public void OtherVersionGivesADisposedPageItsActionClassAgain()
+		{
+			// FenriTro.dll holds no action class; any of its classes with a public constructor will do.
+			var container = new fenritro.ActionClassContainer();
+			Assert.True(container.instantiateActionClass("fenritro.ActionClassContainer", "registrationJS"));
+			Assert.True(container.disposeActionClass("registrationJS"));
+			Assert.True(container.instantiateActionClass("fenritro.ActionClassContainer", "registrationJS"));
+		}
+
+		[Fact]
 		public void PageWithoutActionClassIsValid()
 		{
 			var container = new ActionClassContainer();

@@ -5,13 +5,14 @@ using Xunit;
 // Each error path in a copy of site/ with one or two files changed.
 public class SiteErrorTests
 {
-	static string Start(Action<string> edit)
+	// The pages at paths ("" when none), each in a new session.
+	static string Start(Action<string> edit, params string[] paths)
 	{
 		string dir = Site.CopyOfSite(edit);
 		try
 		{
 			using (var site = new Site(dir))
-				return new Browser(site).Get("");
+				return string.Concat(Array.ConvertAll(paths.Length == 0 ? new[] { "" } : paths, path => new Browser(site).Get(path)));
 		}
 		finally { Directory.Delete(dir, true); }
 	}
@@ -46,14 +47,15 @@ public class SiteErrorTests
 	}
 
 	[Fact]
-	public void ActionClassWhoseConstructorThrowsIsNamed()
+	public void ActionClassWhoseConstructorThrowsOrThatDoesNotExistIsNamed()
 	{
 		string html = Start(dir =>
 		{
 			File.WriteAllText(Path.Combine(dir, "App_Code", "Broken.cs"), "public class Broken { public Broken() { throw new System.Exception(); } }");
-			File.WriteAllText(Path.Combine(dir, "PageControls.xml"), File.ReadAllText(Path.Combine(dir, "PageControls.xml")).Replace("<Page Name=\"firstpage\"", "<Page Name=\"firstpage\" action=\"Broken\""));
-		});
+			File.WriteAllText(Path.Combine(dir, "PageControls.xml"), File.ReadAllText(Path.Combine(dir, "PageControls.xml")).Replace("<Page Name=\"firstpage\"", "<Page Name=\"firstpage\" action=\"Broken\"").Replace("FenriTroSite.RegistrationAction", "Missing"));
+		}, "", "DispatchRequest.aspx?page=registrationJS");
 		Assert.Contains("The ActionClass Broken could not be instantiated.", html);
+		Assert.Contains("The type of Missing could not be found in the running assembly.", html);
 		Assert.DoesNotContain("<form", html);
 	}
 }
