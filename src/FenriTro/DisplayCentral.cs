@@ -45,6 +45,8 @@ public class DisplayCentral : System.Web.UI.Page {
 	protected void UpdateFooter()
 	{
 		//The footer gives us control information,it hows layout and what variables are stored.
+		//It is built anew each time, so a second call in the same request does not add rows.
+		Footer.Rows.Clear();
 		Footer.Rows.Add(new TableRow());
 		TableCell c1 = new TableCell();
 		c1.ColumnSpan=2;
@@ -141,6 +143,7 @@ public class DisplayCentral : System.Web.UI.Page {
 			{
 				UpdateControlArray();
 			}
+			UpdateFooter();  
 
 			//User can do pullback here.
 			if ((string)Session["BackButton"]=="NO")  //This way a back button press,will result in continued forward navigation.

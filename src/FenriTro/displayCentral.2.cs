@@ -60,11 +60,12 @@ namespace fenritro
         } // CreateChildControls
 
         /// <summary>
-        /// Builds four footer rows and addresses them as Rows[0] to Rows[3]. This assumes the
-        /// footer is empty, and updateControlArray clears it before calling here again.
+        /// Builds four footer rows and addresses them as Rows[0] to Rows[3], after clearing the
+        /// footer, so a second call in the same request does not add rows.
         /// </summary>
         protected void updateFooter()
         {
+            Footer.Rows.Clear();
             // Add rows to the footer
             Footer.Rows.Add(new TableRow());
 
@@ -196,8 +197,7 @@ namespace fenritro
   		      {
   			      this.updateControlArray();
   		      } // if
-              // The footer rows are built here even when updateControlArray already built them.
-              // That leaves rows after the first four and a second title row.
+              // updateFooter clears the footer first, so building it again here leaves one footer.
               this.updateFooter();
 
               if((string)Session["BackButton"] == "NO")
