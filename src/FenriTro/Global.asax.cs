@@ -58,7 +58,7 @@ namespace FenriTro
 				}		
 			}
 			// ERROR starts as "FALSE" and is replaced by an HTML message only when the paths file
-			// fails to load.
+			// or the stored procedures file fails to load.
 			if(ready){
 				Application["ERROR"]="FALSE";
 				/*1 - We insert the XML file named "AllPaths.xml"*/
@@ -106,12 +106,18 @@ namespace FenriTro
 				string sprocMappedFile=Server.MapPath(thisAppSettingKey);	
 				XmlDocument sprocParams=new XmlDocument();
 				//loads the XML file			
+				try{
 				sprocParams.Load(sprocMappedFile);
 				// Stores both the parsed document and its mapped physical path, under
 				// "SprocParameters" and "SprocParametersFile".
 				XmlNodeList theSprocs = sprocParams.DocumentElement.SelectNodes("//sproc");
 				Application.Add("SprocParameters",sprocParams);
 				Application.Add("SprocParametersFile",sprocMappedFile);
+				} catch(FileNotFoundException){
+					Application["ERROR"]="The file defined in APP_STOREDPROCEDURES was not found.";
+				} catch(XmlException){
+					Application["ERROR"]="Error while loading the XML file defined in APP_STOREDPROCEDURES.";
+				}
 			}
 		}
 		public void Session_Start(Object sender, EventArgs e)
