@@ -14,7 +14,9 @@ public class DispatchRequest : System.Web.UI.Page
 		{
 			//Place the path in a session variable and do a execute command.
 			Session["pathRequest"]=strPath;
-			Server.Execute("displayCentral.aspx");
+			//With a page too, the one execute below does both jumps.
+			if (strPage == null)
+				Server.Execute("displayCentral.aspx");
 		}
 		if (strPage != null)
 		{
