@@ -10,7 +10,7 @@ site=$(cd "${SITE_DIR:-$root/site}" && pwd)
 port=${PORT:-8080}
 fcgi_port=$((port + 1))
 run=$(mktemp -d)
-trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$run"' EXIT
+trap 'kill $(jobs -p) 2>/dev/null; wait; rm -rf "$run"' EXIT
 trap 'exit 0' INT TERM
 
 data=${DATA_DIR:-$run/mariadb}
