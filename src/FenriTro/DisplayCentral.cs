@@ -121,7 +121,7 @@ public class DisplayCentral : System.Web.UI.Page {
 			PathRequest =(string) Session["pathRequest"];
 			if (!PathRequest.Equals(""))
 			{
-				((SessionTransit)Session["SessionTransit"]).JumpPath((string)PathRequest,"N");
+				((SessionTransit)Session["SessionTransit"]).JumpPath(PathRequest,"N");
 
 				Session["pathRequest"] = "";
 			}
@@ -129,7 +129,7 @@ public class DisplayCentral : System.Web.UI.Page {
 			PageRequest =(string) Session["pageRequest"];
 			if (!PageRequest.Equals(""))
 			{
-				((SessionTransit)Session["SessionTransit"]).JumpPage((string)PageRequest);
+				((SessionTransit)Session["SessionTransit"]).JumpPage(PageRequest);
 				Session["pageRequest"] = "";
 			}
 		
@@ -324,7 +324,7 @@ public class DisplayCentral : System.Web.UI.Page {
 		pagedoc = (XmlDocument)(Session["PageControls"]);
 		string page=(string)Session["CurrentPage"] ;
 		string strPage =@"//Page[@Name="+ XPathLiteral(page) +"]";
-		XmlNode tmpresult = (pagedoc).DocumentElement.SelectSingleNode(strPage);
+		XmlNode tmpresult = pagedoc.DocumentElement.SelectSingleNode(strPage);
 
 		strResult =strResult + "<xml>";
 		strResult = strResult + "<result>";
@@ -332,7 +332,7 @@ public class DisplayCentral : System.Web.UI.Page {
 			strResult =strResult +  tmpresult.OuterXml;	
 		SessionTransit stran= (SessionTransit)Session["SessionTransit"];
 		if (stran != null)
-			strResult = strResult +  ((XmlNode)stran.GetMCContext()).OuterXml;
+			strResult = strResult +  stran.GetMCContext().OuterXml;
 		strResult = strResult + "</result>";
 		strResult =strResult +  "</xml>";
 		return  strResult;

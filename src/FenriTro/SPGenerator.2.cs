@@ -32,7 +32,7 @@ namespace fenritro
 					if(sqlParm.ParameterName !="@RETURN_VALUE")
 					{ 
 						Type paramDatatype;
-						paramDatatype = (Type)TypeMapping.Mapping[sqlParm.SqlDbType];
+						paramDatatype = TypeMapping.Mapping[sqlParm.SqlDbType];
 						if(paramDatatype == typeof(System.String))
 						{ 
 							if(nameValuePairs.Get(sqlParm.ParameterName) == "" || nameValuePairs.Get(sqlParm.ParameterName) ==  null) { sqlParm.Value = "";} else { sqlParm.Value = nameValuePairs.Get(sqlParm.ParameterName);  }

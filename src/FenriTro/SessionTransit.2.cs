@@ -153,11 +153,11 @@ namespace fenritro
 			{
 				strCurPage =  (string) sessionObject["CurrentPage"];
 				strCurPageXml = dispCent.getPageXML(ref lastInputParameters);
-				storeState( (string) strCurPage, strCurPageXml, "page");
+				storeState(strCurPage, strCurPageXml, "page");
 			
 				actionContainer = (ActionClassContainer)appObject["ActionClasses"];
 
-				actionContainer.doAfterContextSave((string) strCurPage, MCContext.OuterXml);
+				actionContainer.doAfterContextSave(strCurPage, MCContext.OuterXml);
 			}
 
 			XmlDocument loTempDocument = (XmlDocument)appObject["userPaths"];
@@ -167,7 +167,7 @@ namespace fenritro
 			
 			if ( loPathNode != null)
 			{
-				this.strNextPage = (string) loPathNode.Attributes["Name"].InnerText;
+				this.strNextPage = loPathNode.Attributes["Name"].InnerText;
 				
 				sessionObject["CurrentPage"] = this.strNextPage;
 				

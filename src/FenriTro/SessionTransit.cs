@@ -317,7 +317,7 @@ namespace FenriTro
 			//extract Placeholders Array
 			XmlNode phxml = pageXml.SelectSingleNode("PlaceHolderArray");
 		
-			XmlNode node1 = (XmlNode) pageXml.SelectSingleNode("@prefill");
+			XmlNode node1 = pageXml.SelectSingleNode("@prefill");
 
 			XmlNode xTitle= pageXml.SelectSingleNode("Title");
 
@@ -528,13 +528,13 @@ namespace FenriTro
 				return errStr;
 			}
 
-			XmlNode node1 = (XmlNode) parent1.SelectSingleNode("//SavePoint[@Name='"+strSavePoint+"']/@autoParam");
+			XmlNode node1 = parent1.SelectSingleNode("//SavePoint[@Name='"+strSavePoint+"']/@autoParam");
 			if ((node1 != null) && (node1.InnerText == "Y"))
 			{
 				bAutomatic=true;
 			}
 
-			XmlNode node2 = (XmlNode) parent1.SelectSingleNode("//SavePoint[@Name='"+strSavePoint+"']/Procedure");
+			XmlNode node2 = parent1.SelectSingleNode("//SavePoint[@Name='"+strSavePoint+"']/Procedure");
 			if (node2 == null)
 			{
 				return "<error>Procedure name is not defined in the save point node</error>";
@@ -542,7 +542,7 @@ namespace FenriTro
 			}
 
 
-			XmlNodeList xList3 = (XmlNodeList) parent1.SelectNodes("//SavePoint[@Name='"+strSavePoint+"']/InputParams/Param/DBControl");
+			XmlNodeList xList3 = parent1.SelectNodes("//SavePoint[@Name='"+strSavePoint+"']/InputParams/Param/DBControl");
 			string strPagename;
 			string strControlName;
 
@@ -573,7 +573,7 @@ namespace FenriTro
 					
 						XmlNode parent3 = elem2.ParentNode;
 
-						XmlNode node3 = (XmlNode) parent3.SelectSingleNode("DBParam");
+						XmlNode node3 = parent3.SelectSingleNode("DBParam");
 
 						if (node3 == null)
 						{
@@ -633,7 +633,7 @@ namespace FenriTro
 						XmlNodeList dbControl;
 						if (MCContext != null)
 						{
-							dbControl =(XmlNodeList)((XmlElement) MCContext.DocumentElement).SelectNodes("//page[@name='" + strPagename + "']//item[@dbcontrol='" + strControlName + "']");
+							dbControl = MCContext.DocumentElement.SelectNodes("//page[@name='" + strPagename + "']//item[@dbcontrol='" + strControlName + "']");
 
 							//now get the value to put 
 							if (dbControl.Count>1)
@@ -651,7 +651,7 @@ namespace FenriTro
 							{
 								
 								//if there is no DBParam node then use the control name
-								XmlNode node4 = (XmlNode) elem2.ParentNode.SelectSingleNode("DBParam");
+								XmlNode node4 = elem2.ParentNode.SelectSingleNode("DBParam");
 								if (node4 == null)               
 								{   
 									collParam.Add(strControlName,dbControl.Item(0).InnerText);

@@ -259,7 +259,7 @@ IDictionaryEnumerator en = h.GetEnumerator();
               if (!isPathUpdated)
               {
                // Update in the path that the user on this page
-                Session["UserTrack"] = (string)Session["UserTrack"] + ">" + currentPage;
+                Session["UserTrack"] = Session["UserTrack"] + ">" + currentPage;
                 isPathUpdated = true;
               } // if
 
@@ -268,7 +268,7 @@ IDictionaryEnumerator en = h.GetEnumerator();
               ((SessionTransit)Session["SessionTransit"]).fillTable(this, ref Table1, ref this.menuPlaceHolder, ref h, currentPage);
 
               // Display debugging information
-              string strServerTrace =(string)System.Configuration.ConfigurationSettings.AppSettings["TRACE_CONTEXT"];
+              string strServerTrace = System.Configuration.ConfigurationSettings.AppSettings["TRACE_CONTEXT"];
               if ( strServerTrace.Equals("ON") )
               {
                 //  put the path in the footer
@@ -415,7 +415,7 @@ IDictionaryEnumerator en = h.GetEnumerator();
 			XmlNode pageNode = null;
 			// Throws if the PageControls document is not in session. The first page with a
 			// matching Name wins.
-			foreach (XmlNode candidate in ((XmlNode)doc.DocumentElement).SelectNodes("//Page[@Name]"))
+			foreach (XmlNode candidate in doc.DocumentElement.SelectNodes("//Page[@Name]"))
 			{
 				if (candidate.Attributes["Name"].Value == pageName)
 				{
