@@ -69,8 +69,7 @@ public class ActionClassContainer{
 	//Deletes/disposes the actionclass for the given page if it exists.
 	//This function returns true if an existing class was found.
 	public bool DisposeActionClass(string strPage){
-		bool FoundObject=true;
-		FoundObject =  actionClassObjects.Contains(strPage);
+		bool FoundObject = actionClassObjects.Contains(strPage);
 		actionClassObjects.Remove(strPage);
 		actionClassTypes.Remove(strPage);
 		return FoundObject;

@@ -156,9 +156,7 @@ public class DisplayCentral : System.Web.UI.Page {
 				string myScript = "<script language=\"JavaScript\">window.history.forward(1);</script>";
 				if (!this.IsStartupScriptRegistered(csname1))
 				{
-				string cstext1 =
-				myScript;
-				RegisterStartupScript(csname1, cstext1);
+				RegisterStartupScript(csname1, myScript);
 
 			  }
 			}

@@ -246,8 +246,6 @@ namespace fenritro
 			Session["pathRequest"]="";
 			Session["pageRequest"]="";
 
-			string reqVars = "";
-			reqVars   += "<root></root>";
 		}
 
 		public void Application_BeginRequest(Object sender, EventArgs e)

@@ -65,8 +65,7 @@ namespace FenriTro
 				
 				//parses the XML file based on the key set in Web.config
 				string appSettingKey=ConfigurationSettings.AppSettings["APP_ALLPATHS"];
-				string thisAppSettingKey=appSettingKey;
-				string mappedFileName=Server.MapPath(thisAppSettingKey);
+				string mappedFileName=Server.MapPath(appSettingKey);
 				XmlDocument paths=new XmlDocument();
 				//if the XML file is well formed
 				try{
@@ -102,15 +101,13 @@ namespace FenriTro
 				/*2 - We insert the XMl file named StoredProceduresData.xml*/
 				//gets the key located ins web.config about the stored procedures
 				appSettingKey=ConfigurationSettings.AppSettings["APP_STOREDPROCEDURES"];
-				thisAppSettingKey=appSettingKey;
-				string sprocMappedFile=Server.MapPath(thisAppSettingKey);	
+				string sprocMappedFile=Server.MapPath(appSettingKey);	
 				XmlDocument sprocParams=new XmlDocument();
 				//loads the XML file			
 				try{
 				sprocParams.Load(sprocMappedFile);
 				// Stores both the parsed document and its mapped physical path, under
 				// "SprocParameters" and "SprocParametersFile".
-				XmlNodeList theSprocs = sprocParams.DocumentElement.SelectNodes("//sproc");
 				Application.Add("SprocParameters",sprocParams);
 				Application.Add("SprocParametersFile",sprocMappedFile);
 				} catch(FileNotFoundException){
@@ -128,8 +125,7 @@ namespace FenriTro
 			//Loads the XML representing the Save Point on the database
 			string appSettingKey=ConfigurationSettings.AppSettings["APP_SAVEPOINTS"];
 				
-			string thisAppSettingKey=appSettingKey;
-			string mappedFileName=Server.MapPath(thisAppSettingKey);
+			string mappedFileName=Server.MapPath(appSettingKey);
 			XmlDocument paths;
 			//check validity of XML file
 			try{
@@ -137,7 +133,6 @@ namespace FenriTro
 				// "DBSavePoints" stays unset when loading fails.
 				paths=new XmlDocument();
 				paths.Load(mappedFileName);
-				XmlNodeList theNodes=paths.DocumentElement.SelectNodes("//SavePoint");
 				Session["DBSavePoints"]=paths;				
 			} catch(FileNotFoundException){
 				Session["ERROR"]="The file defined in APP_SAVEPOINTS was not found.";					
@@ -172,14 +167,12 @@ namespace FenriTro
 			/*2- We insert the XML file named "PageControls.xml*/
 			appSettingKey=ConfigurationSettings.AppSettings["APP_PAGECONTROLS"];
 			
-			thisAppSettingKey=appSettingKey;
-			mappedFileName=Server.MapPath(thisAppSettingKey);
+			mappedFileName=Server.MapPath(appSettingKey);
 			XmlDocument controls=new XmlDocument();
 			try{
 				//parses the XML file that describes the controls used in each page	
 				//so that it seems like a tableau.
 				controls.Load(mappedFileName);
-				XmlNodeList theControls=controls.DocumentElement.SelectNodes("//Page");
 				// Each session gets its own copy of the page-control document, read from disk at
 				// session start.
 				Session["PageControls"]=controls;
@@ -225,9 +218,6 @@ namespace FenriTro
 			Session["CurrentPage"]=appSetting;
 			Session["pathRequest"]="";
 			Session["pageRequest"]="";
-			string strXML;
-			strXML="";
-			strXML+="<root></root>";
 		}
 		public void Application_BeginRequest(Object sender, EventArgs e) { 
 			

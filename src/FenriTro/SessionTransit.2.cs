@@ -320,8 +320,6 @@ namespace fenritro
 			for (int rowLoop = 0; rowLoop < loRowList.Count; rowLoop++)
 			{
 				String dbControlName = ""; 
-				String rowTextTemp;
-				rowTextTemp = loRowList.Item(rowLoop).InnerXml;
 				TableCell cell;
 
 				TableRow row2;
@@ -623,7 +621,6 @@ namespace fenritro
 				}
 
 				da.SelectCommand = SqlCommandTemp;
-				SqlCommandTemp.CommandText.ToString();
 				da.SelectCommand.Connection = SqlConn;
 
 				// Create and fill the DataSet.

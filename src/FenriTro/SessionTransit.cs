@@ -381,7 +381,6 @@ namespace FenriTro
 			for (int i = 0; i < xList1.Count ; i++)
 			{
 				string strPhName = "";
-				string strInnertxt = xList1.Item(i).InnerXml;
 
 				TableRow tr1 = new TableRow();
 				XmlNodeList xList2 = xList1.Item(i).SelectNodes("td");
@@ -399,8 +398,7 @@ namespace FenriTro
 						XmlAttributeCollection alist = xList2.Item(j).Attributes;
 
 						XmlAttribute [] attrArray = new XmlAttribute[alist.Count];
-						int startingIndex=0;
-						alist.CopyTo(attrArray, startingIndex);
+						alist.CopyTo(attrArray, 0);
 
 						//populate TD attributes with supported xml values
 						foreach (XmlAttribute attr in attrArray)
@@ -699,8 +697,6 @@ namespace FenriTro
 
 				dadap.SelectCommand = cmd;
 
-				String str;
-				str=dadap.SelectCommand.CommandText.ToString();
 				dadap.SelectCommand.Connection = conn;
 
 

@@ -15,7 +15,6 @@ namespace fenritro
 		{ 
 			SessionTransit sess = (SessionTransit) Session["SessionTransit"]; 
 			Button thisButton = (Button) sender; 
-			string strPage = thisButton.Attributes["_page"];
 			sess.ClickAction(thisButton.Attributes["paths"], thisButton.Attributes["_page"]);
 		}
 
