@@ -191,7 +191,7 @@ public class DisplayCentral : System.Web.UI.Page {
 		//Call only if we want to generate a new set of controls based on what the
 		//stored procedure tells us,not what the user selected
 		
-		string Path;
+		string currentPage;
 		//Delete old displaycentral controls, since they will be created new one below.
 		if (Table1.HasControls())
 		{
@@ -205,17 +205,17 @@ public class DisplayCentral : System.Web.UI.Page {
 		
 		//The page control should have set the current page at this point,we need to update the user
 		//navigation log in  in the event of a new page only.
-		Path = (string)Session["CurrentPage"];
+		currentPage = (string)Session["CurrentPage"];
 		if (!isPathUpdated)
 		{
-			Session["UserTrack"] = Session["UserTrack"] + ">" + Path;
+			Session["UserTrack"] = Session["UserTrack"] + ">" + currentPage;
 			isPathUpdated=true;
 		}	
 
 		//Lets call the transit object to generate all controls for us calculated based on the current path and page
 
 			
-		((SessionTransit)Session["SessionTransit"]).FillTable(this,ref Table1,ref menuPlaceHolder,ref h,Path);
+		((SessionTransit)Session["SessionTransit"]).FillTable(this,ref Table1,ref menuPlaceHolder,ref h,currentPage);
 
 		
 		//Check if TRACE_CONTEXT is activated in web.config,we wish then do special debug output.
@@ -322,12 +322,12 @@ public class DisplayCentral : System.Web.UI.Page {
 		pagedoc = (XmlDocument)(Session["PageControls"]);
 		string page=(string)Session["CurrentPage"] ;
 		string strPage =@"//Page[@Name="+ XPathLiteral(page) +"]";
-		XmlNode tmpresult = pagedoc.DocumentElement.SelectSingleNode(strPage);
+		XmlNode pageNode = pagedoc.DocumentElement.SelectSingleNode(strPage);
 
 		strResult =strResult + "<xml>";
 		strResult = strResult + "<result>";
-		if (tmpresult != null)
-			strResult =strResult +  tmpresult.OuterXml;	
+		if (pageNode != null)
+			strResult =strResult +  pageNode.OuterXml;	
 		SessionTransit stran= (SessionTransit)Session["SessionTransit"];
 		if (stran != null)
 			strResult = strResult +  stran.GetMCContext().OuterXml;

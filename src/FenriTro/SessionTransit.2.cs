@@ -73,7 +73,7 @@ namespace fenritro
 		public void storeState(string strNameAttribute, string strXml, String strStoreType)
 		{
 			XmlNodeList nodelistTmp;
-			XmlNode SavePointListNode;
+			XmlNode pagesListNode;
 			
 			XmlNodeList nodelistTmp2;
 			XmlNode SavePointListNode2;
@@ -99,8 +99,8 @@ namespace fenritro
 				strPageTemp = strPageTemp + strXml;
 				strPageTemp = strPageTemp + "</page>";
 
-				SavePointListNode = MCContext.DocumentElement.SelectSingleNode("pagesList");
-				nodelistTmp = SavePointListNode.SelectNodes("//page[@name!='" + strNameAttribute + "']");
+				pagesListNode = MCContext.DocumentElement.SelectSingleNode("pagesList");
+				nodelistTmp = pagesListNode.SelectNodes("//page[@name!='" + strNameAttribute + "']");
 
 				strPageTempComplete = strPageTempComplete + strPageTemp;
 				for( int k = 0; k < nodelistTmp.Count; k++)
@@ -290,11 +290,11 @@ namespace fenritro
 				{
 
 					string strControlNameTemp1 = userControlsFolder + "/" + menuNode.InnerText + ".ascx";
-						Control attr;
-						attr = dispCent.LoadControl(strControlNameTemp1);
+						Control menuControl;
+						menuControl = dispCent.LoadControl(strControlNameTemp1);
 						if ( !menuPlaceHolder.HasControls())
 						{
-							menuPlaceHolder.Controls.Add(attr);
+							menuPlaceHolder.Controls.Add(menuControl);
 						}
 					
 
@@ -405,15 +405,15 @@ namespace fenritro
 							try
 							{
 							string strControlNameTemp = userControlsFolder + "/" + dbControlName + ".ascx";
-							Control attrTemp;
-							attrTemp = dispCent.LoadControl(strControlNameTemp);
+							Control userControl;
+							userControl = dispCent.LoadControl(strControlNameTemp);
 							if (prefill)
 							{
-								prefillControl(strPN, ref attrTemp);
+								prefillControl(strPN, ref userControl);
 							}
-							addPageAttribute(strPN, ref attrTemp);
-							attrTemp.ID = dbControlName;
-							phTemp.Controls.Add(attrTemp);
+							addPageAttribute(strPN, ref userControl);
+							userControl.ID = dbControlName;
+							phTemp.Controls.Add(userControl);
 							h.Add(dbControlName, phTemp);
 							cell.Controls.Add((Control)h[dbControlName]);
 							}
@@ -473,19 +473,19 @@ namespace fenritro
 				// fill nvcInputParams
 				foreach (XmlNode loDBControlNode in loSavePointInParamList)
 				{
-					int k = loDBControlNode.InnerText.IndexOf(".");
+					int dotIndex = loDBControlNode.InnerText.IndexOf(".");
 					string strName, strControl;
 
-					if ((k == -1) | (k == (loDBControlNode.InnerText.Length - 1)))
+					if ((dotIndex == -1) | (dotIndex == (loDBControlNode.InnerText.Length - 1)))
 					{
 						return "<error>Use a dot before control name</error>";
 					}
 
 					// get form
-					strControl = loDBControlNode.InnerText.Substring(0, k);
+					strControl = loDBControlNode.InnerText.Substring(0, dotIndex);
 
 					// get mc name in db
-					strName = loDBControlNode.InnerText.Substring(k + 1, loDBControlNode.InnerText.Length - k - 1);
+					strName = loDBControlNode.InnerText.Substring(dotIndex + 1, loDBControlNode.InnerText.Length - dotIndex - 1);
 
 					//if the control is defined on the session
 					if (strControl.ToUpper().Equals("SESSION"))

@@ -549,14 +549,14 @@ namespace FenriTro
 				foreach(XmlNode elem2 in xList3)
 				{
 
-					int temp1 = elem2.InnerText.IndexOf(".");
-					if ((temp1 == -1) | (temp1 == (elem2.InnerText.Length-1)))
+					int dotIndex = elem2.InnerText.IndexOf(".");
+					if ((dotIndex == -1) | (dotIndex == (elem2.InnerText.Length-1)))
 					{
 						string errStr="<error>Use a dot before control name</error>";
 						return errStr;
 					}
-					strPagename = elem2.InnerText.Substring(0,temp1);
-					strControlName = elem2.InnerText.Substring(temp1 + 1,elem2.InnerText.Length-temp1-1);
+					strPagename = elem2.InnerText.Substring(0,dotIndex);
+					strControlName = elem2.InnerText.Substring(dotIndex + 1,elem2.InnerText.Length-dotIndex-1);
                     if (strPagename.ToUpper().Equals("SESSION"))
 					{
 						object objParam ;
@@ -683,9 +683,9 @@ namespace FenriTro
 
 				if (bAutomatic == false)
 				{
-                    String SPathh = (string) appObject["SprocParametersFile"];
+                    String strParametersFile = (string) appObject["SprocParametersFile"];
 					conn.Open();
-					SPGenerator gen = new SPGenerator(SPathh);
+					SPGenerator gen = new SPGenerator(strParametersFile);
 		
 					cmd = gen.GenerateSqlCommandandParams(conn.Database, query1, collParam);
 				}
@@ -840,14 +840,14 @@ namespace FenriTro
 				if (proccedActionClicked)
 				{
 
-					XmlNode exist1 = childNode.NextSibling;
+					XmlNode nextNode = childNode.NextSibling;
 
-					if ((exist1 !=  null ) && (exist1.Name.Equals("Page")))
+					if ((nextNode !=  null ) && (nextNode.Name.Equals("Page")))
 					{
 
 						XmlDocument xarrayDoc = (XmlDocument) sessionObject["PageControls"];
 						XmlNode root2 = xarrayDoc.DocumentElement;
-						strNextPage = exist1.Attributes["Name"].InnerText;
+						strNextPage = nextNode.Attributes["Name"].InnerText;
 
 						XmlNode parent1 = root2.SelectSingleNode("//Page[@Name='" + strNextPage + "']/PlaceHolderArray");
                         
@@ -862,9 +862,9 @@ namespace FenriTro
 					}
 					else
 					{
-						while  (exist1 != null && exist1.Name.Equals("SavePoint"))
+						while  (nextNode != null && nextNode.Name.Equals("SavePoint"))
 						{
-							string strNameval = exist1.SelectSingleNode("@Name").InnerText;
+							string strNameval = nextNode.SelectSingleNode("@Name").InnerText;
 
 							//if no errors - execute save point now
 							string spResult;
@@ -887,12 +887,12 @@ namespace FenriTro
 							if (proccedActionClicked == false)
 								return;
 
-							exist1 = exist1.NextSibling;
+							nextNode = nextNode.NextSibling;
 						}
 
-						if ((exist1 !=  null ) && (exist1.Name.Equals("Page")))
+						if ((nextNode !=  null ) && (nextNode.Name.Equals("Page")))
 						{
-							strNextPage = exist1.Attributes["Name"].InnerText;
+							strNextPage = nextNode.Attributes["Name"].InnerText;
 							sessionObject["CurrentPage"]=strNextPage;
 						}
 					}

@@ -180,13 +180,13 @@ namespace fenritro
               } // if
         		
               // Check if a page request needs to be done
-              string strNumPage = (string)Session["pageRequest"];
+              string strPageRequest = (string)Session["pageRequest"];
               // Same rule as pathRequest: the value must not be null, and an empty string means no
               // jump.
-              if(!strNumPage.Equals(""))
+              if(!strPageRequest.Equals(""))
               {
                 // Do the page jump
-                ((SessionTransit)Session["SessionTransit"]).JumpPage(strNumPage);
+                ((SessionTransit)Session["SessionTransit"]).JumpPage(strPageRequest);
                 // Reset the value of the variable used in case of path jump
                 Session["pageRequest"] = "";
               } // if
