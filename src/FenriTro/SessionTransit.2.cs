@@ -301,7 +301,6 @@ namespace fenritro
 				}
 				catch(Exception e)
 				{
-					e.ToString();
 					sessionObject["ERROR"] =  e.Message;
 					sessionObject["ERROR"] = "The control defined in the node &#0060;menuControl&#0062; does not exist in the folder defined in APP_USERCONTROLS_FOLDER.";
 					Console.WriteLine(e.Message);

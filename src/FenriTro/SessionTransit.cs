@@ -359,7 +359,6 @@ namespace FenriTro
 				catch (FileNotFoundException e)
 				{
 					//the control does not exist
-					e.ToString();
 					sessionObject["ERROR"] = e.Message;
 					sessionObject["ERROR"] = "The control defined in the node &#0060;menuControl&#0062; does not exist in the folder defined in APP_USERCONTROLS_FOLDER.";
 					Console.WriteLine(e.Message);
@@ -367,7 +366,6 @@ namespace FenriTro
 				catch (FileLoadException e)
 				{
 					//the file could not be loaded for another reason
-					e.ToString();
 					sessionObject["ERROR"] = e.Message;
 					sessionObject["ERROR"] = "The control defined in the node &#0060;menuControl&#0062; could not be loaded.";
 					Console.WriteLine(e.Message);
